@@ -491,11 +491,13 @@ public class MainSceneController : SceneController
 			au.save.singleGamesPlayed++;
 
 			cpuPlayer.avatarImage.sprite = au.game.selectedOpponent.picture.sprite;
+			au.bus.Publish(new SingleStartedEvent());
 		} else
 		{
 			au.game.gameType = GameType.Hotseat;
 			cpuPlayer.gameObject.SetActive(false);
 			au.save.hotseatGamesPlayed++;
+			au.bus.Publish(new HotseatStartedEvent());
 		}
 				
 		au.ui.DisableInput();
