@@ -207,7 +207,6 @@ public class JobTests : Game
     public void SaveDataSurvivesARestart()
     {
         StartGame(2);
-        Host.Execute("quit");
         Engine.Quit();
         Host.Start();
         Assert.Equal(1, au.save.hotseatGamesPlayed);
