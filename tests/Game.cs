@@ -115,6 +115,18 @@ public abstract class Game
     protected static string Spell(int[] cells) =>
         string.Concat(Enumerable.Range(0, cells.Length / 2).Select(i => TileAt(cells[2 * i], cells[2 * i + 1]).letterText.text));
 
+    // The active seat's clock stands until the press of that button, then runs.
+    protected static void ClockStandsUntil(string button)
+    {
+        var seconds = Active.currentSeconds;
+        Wait(1);
+        Assert.Equal(seconds, Active.currentSeconds);
+        Click(button);
+        Wait(1);
+        Assert.Null(Window);
+        Assert.True(Active.currentSeconds < seconds);
+    }
+
     // Lets the seat win the round: it passes its turns with a word, the others' time runs out.
     protected static void WinRound(Player winner)
     {

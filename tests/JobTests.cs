@@ -74,12 +74,8 @@ public class JobTests : Game
         Wait(1);
         Assert.NotNull(Active);
         Assert.Equal("WindowRules", Window);
-        Wait(1);
         Assert.Equal(60, Active.currentSeconds);
-        Click("ButtonResume");
-        Wait(1);
-        Assert.Null(Window);
-        Assert.True(Active.currentSeconds < 60);
+        ClockStandsUntil("ButtonResume");
     }
 
     [Fact]
@@ -160,13 +156,7 @@ public class JobTests : Game
         Click("ButtonPause");
         Wait(0.5f);
         Assert.Equal("WindowPause", Window);
-        var seconds = Active.currentSeconds;
-        Wait(1);
-        Assert.Equal(seconds, Active.currentSeconds);
-        Click("ButtonPause");
-        Wait(1);
-        Assert.Null(Window);
-        Assert.True(Active.currentSeconds < seconds);
+        ClockStandsUntil("ButtonPause");
     }
 
     [Fact]

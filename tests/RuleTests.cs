@@ -123,12 +123,7 @@ public class RuleTests : Game
         Click("ButtonStartRound");
         Wait(1);
         Assert.Equal("WindowOpinion", Window);
-        var seconds = Active.currentSeconds;
-        Wait(1);
-        Assert.Equal(seconds, Active.currentSeconds);
-        Click("WindowOpinion/ButtonClose");
-        Wait(1);
-        Assert.True(Active.currentSeconds < seconds);
+        ClockStandsUntil("WindowOpinion/ButtonClose");
     }
 
     [Fact]
