@@ -13,7 +13,10 @@ public static class Host
         Start();
         string line;
         while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
-            Console.WriteLine(Execute(line));
+        {
+            try { Console.WriteLine(Execute(line)); }
+            catch (Exception e) when (e is FormatException || e is InvalidOperationException) { Console.WriteLine("no such number or tile: " + line); }
+        }
         Engine.Quit();
     }
 
@@ -65,15 +68,14 @@ public static class Host
     // Touches the tile of column C, row R, moves over each next one and releases: a frame a step.
     public static void Drag(params int[] cells)
     {
-        Vector3 position = default;
-        for (int i = 0; i < cells.Length; i += 2)
+        var positions = Enumerable.Range(0, cells.Length / 2).Select(i => Camera.main.WorldToScreenPoint(
+            UnityEngine.Object.FindObjectsOfType<Tile>().First(t => t.x == cells[2 * i] && t.y == cells[2 * i + 1]).transform.position)).ToList();
+        foreach (var position in positions)
         {
-            var tile = UnityEngine.Object.FindObjectsOfType<Tile>().First(t => t.x == cells[i] && t.y == cells[i + 1]);
-            position = Camera.main.WorldToScreenPoint(tile.transform.position);
             Engine.SetMouse(position, true);
             Engine.Frame();
         }
-        Engine.SetMouse(position, false);
+        Engine.SetMouse(positions.Last(), false);
         Engine.Frame();
     }
 
