@@ -61,6 +61,9 @@ public abstract class Game
         return (File.Exists(path) ? File.ReadAllText(path) : list.wordListAsset.text).Split('\n').Where(w => w.Length > 1).ToArray();
     }
 
+    // A word list of q, x and z: two words of each length from 3 to 9, none holding another.
+    protected static string[] QxzWords => Enumerable.Range(1, 7).SelectMany(n => new[] { "q" + new string('x', n) + "q", "z" + new string('x', n) + "z" }).ToArray();
+
     // Hotseat for 2 to 4, or a single game against the first opponent (players 1).
     protected static void StartGame(int players)
     {

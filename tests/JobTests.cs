@@ -241,7 +241,7 @@ public class JobTests : Game
     [Fact]
     public void WordListInThePersistentFolderReplacesTheShippedOne()
     {
-        var words = Enumerable.Range(1, 7).SelectMany(n => new[] { "q" + new string('x', n) + "q", "z" + new string('x', n) + "z" });
+        var words = QxzWords;
         File.WriteAllText(Path.Combine(dataPath, "en_Animals.txt"), string.Join("\n", words));
         StartGame(2);
         Assert.All(Tiles, t => Assert.Contains(t.letterText.text, new[] { "Q", "X", "Z" }));

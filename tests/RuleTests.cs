@@ -69,7 +69,7 @@ public class RuleTests : Game
     [Fact]
     public void WordsAcrossPlacedWordsAreReplacedAndWordsWithAWordAsRestSplit()
     {
-        var words = Enumerable.Range(1, 7).SelectMany(n => new[] { "q" + new string('x', n) + "q", "z" + new string('x', n) + "z" })
+        var words = QxzWords
             .Concat(new[] { "sun", "flower", "sunflower" }).ToArray();
         File.WriteAllLines(Path.Combine(dataPath, "en_Animals.txt"), words);
         au.game.preFilterWords = false;
@@ -129,7 +129,7 @@ public class RuleTests : Game
     [Fact]
     public void GeneratorDropsWordsHoldingAShorterOneAndTheCheckWarnsOfLonelyLengths()
     {
-        var words = Enumerable.Range(1, 7).SelectMany(n => new[] { "q" + new string('x', n) + "q", "z" + new string('x', n) + "z" });
+        var words = QxzWords;
         File.WriteAllLines(Path.Combine(dataPath, "en_Animals.txt"), words.Append("qxqzxz"));
         au.game.checkDictionaryErrors = true;
         au.game.langWordlists.Single(l => l.langName == "en").lists[1].wordListAsset = new TextAsset("cat\ndog\nhorse\n") { name = "en_Food" };
