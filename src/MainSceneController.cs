@@ -199,9 +199,9 @@ public class MainSceneController : SceneController
 			.Subscribe(evt => {
 				au.bus.Publish(new StartRound());
 
-				// roundsPlayed is raised in PrepareNewRound, so a sum of 1 means this is the very
-				// first round ever played. The rules then open once, over a paused board.
-				if(au.save.hotseatGamesPlayed + au.save.roundsPlayed == 1)
+				// roundsPlayed is raised in PrepareNewRound, so 1 means this is the very first round
+				// ever played, single or hotseat. The rules then open once, over a paused board.
+				if(au.save.roundsPlayed == 1)
 				{
 					au.ui.OpenWindow("WindowRules");
 					au.bus.Publish(new PauseTimer());

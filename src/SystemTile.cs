@@ -249,6 +249,8 @@ public class SystemTile : EcsSystem<Tile>
 	private void ShowWords(bool highlight = false)
 	{
 		Debug.Log("top: " + topWords.Count + " / all: " + gridWords.Count + " toplayer: " + GetTopWordLayer() + " bottom: " + GetBottomWordLayer());
+		if(topWords.Count == 0)
+			return;
 		if(highlight)
 			HighlightTiles(topWords[UnityEngine.Random.Range(0, topWords.Count)].letters);
 		else
@@ -407,7 +409,7 @@ public class SystemTile : EcsSystem<Tile>
 				}
 			}
 			foreach(var neighb in GetNeighbors(last.x, last.y)){
-				if(!word.letters.Contains(neighb) && neighb.x >= last.x && neighb.y >= first.y){
+				if(!word.letters.Contains(neighb) && neighb.x >= last.x && neighb.y >= last.y){
 					var newWord = new Word();
 					newWord.letters = new List<Letter>(word.letters);
 					newWord.letters.Add(neighb);
@@ -565,6 +567,8 @@ public class SystemTile : EcsSystem<Tile>
 
 			foreach(var le in lettersToPop)
 				gridLetters[le.x, le.y] = GetGridLetter(le.x, le.y);
+			// A top word whose cells the replacement now covers is no longer on top.
+			topWords.RemoveAll(w => !w.letters.TrueForAll(l => gridLetters[l.x, l.y] == l));
 
 			PopTiles(lettersToPop, string.Join(string.Empty, replacementWord.letters.Select(let => let.symbol).ToArray()), true, true);
 		}

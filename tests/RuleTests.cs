@@ -29,10 +29,12 @@ public class RuleTests : Game
     [Fact]
     public void EveryShippedListGeneratesFullBoardsOfItsWords()
     {
+        foreach (int corners in new[] { 1, 2 })
         foreach (var lang in au.game.langWordlists)
             for (int index = 0; index < lang.lists.Count; index++)
                 for (int board = 0; board < 5; board++)
                 {
+                    au.game.maxCorners = corners;
                     au.loc.currentLang = lang.langName;
                     au.bus.Publish(new ThemeShuffled { index = index });
                     Assert.All(Tiles, t => Assert.Matches("^\\w$", t.letterText.text));
@@ -40,6 +42,7 @@ public class RuleTests : Game
                     {
                         Assert.Contains(w.ToString(), Words(lang.lists[index]));
                         Assert.InRange(w.GetCorners(), 0, au.game.maxCorners);
+                        Assert.All(w.letters.Zip(w.letters.Skip(1)), step => Assert.True(step.Second.x >= step.First.x && step.Second.y >= step.First.y, "reading order"));
                     });
                 }
     }
@@ -100,6 +103,7 @@ public class RuleTests : Game
         Assert.NotEqual(dragged, replacement.ToString());
         Assert.Equal(dragged.Length, replacement.ToString().Length);
         Assert.Contains(replacement.ToString(), words);
+        Assert.All(Board<List<Word>>("topWords"), w => Assert.Equal(w.ToString().ToUpper(), Spell(Cells(w.letters))));
     }
 
     [Fact]
