@@ -665,15 +665,14 @@ public class SystemTile : EcsSystem<Tile>
 	private void RefreshGrid()
 	{
 		int i = 0;
-		var rows = gridLetters.GetLength(0);
-		var cols = gridLetters.GetLength(1);
-		for(int c = 0; c < cols; ++c) {
-			for (int r = 0; r < rows; ++r) {
+		var columns = gridLetters.GetLength(0);
+		var rows = gridLetters.GetLength(1);
+		for(int r = 0; r < rows; ++r) {
+			for (int c = 0; c < columns; ++c) {
 				// Tiles are created row by row, so entity i is at column i % columns and row i /
-				// columns. gridLetters is indexed [column, row], so GetLength(0) is the column
-				// count and GetLength(1) the row count; the local names are swapped, but the walk
-				// still visits cells in creation order.
-				entities[i].GetComponent<Tile>().letterText.text = gridLetters[r, c].symbol.ToUpper();
+				// columns. gridLetters is indexed [column, row], so the walk visits cells in
+				// creation order.
+				entities[i].GetComponent<Tile>().letterText.text = gridLetters[c, r].symbol.ToUpper();
 				++i;
 			}
 		}
