@@ -468,10 +468,10 @@ public class SystemTile : EcsSystem<Tile>
 			// Several words can share a cell. The one with the highest layer is the visible
 			// letter. If no word covers the cell, the result is a new empty Letter, which the
 			// refill loop will then fill.
-			foreach(var gridLetterWords in word.letters){
-				if(gridLetterWords.x == x && gridLetterWords.y == y){
+			foreach(var wordLetter in word.letters){
+				if(wordLetter.x == x && wordLetter.y == y){
 					if(word.layer > bestLayer){
-						letter = gridLetterWords;
+						letter = wordLetter;
 						bestLayer = word.layer;
 					}
 				}
