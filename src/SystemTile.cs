@@ -779,8 +779,7 @@ public class SystemTile : EcsSystem<Tile>
 
 		var delay = 0f;
 		foreach(var letter in letters){
-			var actualLetter = letter;
-			var go = entities.Find(ent => ent.GetComponent<Tile>().x == actualLetter.x && ent.GetComponent<Tile>().y == actualLetter.y);
+			var go = entities.Find(ent => ent.GetComponent<Tile>().x == letter.x && ent.GetComponent<Tile>().y == letter.y);
 			go.transform.DOKill(true);
 			// Each tile bounces 0.05 s after the previous one. Killing the tween first completes
 			// any running bounce, so the tile starts from its resting position.
